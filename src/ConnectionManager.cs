@@ -58,9 +58,10 @@ public class ConnectionManager
 		rcvPheonexMsgs.Clear();
 		msgLen = -1;
 		receivedByte = 0;
-		this.doConnect(false);
+		// Set before connecting: the callback may report first, on another thread.
 		state = NetworkStatus.CONNECTING;
 		_netEvent = NetworkEvent.CONNECTING;
+		this.doConnect(false);
 		PhoenixDebug.Log("Connect Multi server start...............");
 	}
 
@@ -70,9 +71,10 @@ public class ConnectionManager
 		rcvPheonexMsgs.Clear();
 		this.msgLen = -1;
 		this.receivedByte = 0;
-		this.doConnect(false);
+		// Set before connecting: the callback may report first, on another thread.
 		state = NetworkStatus.CONNECTING;
 		_netEvent = NetworkEvent.CONNECTING;
+		this.doConnect(false);
 		PhoenixDebug.Log("Connect Multi server start...............");
 	}
 

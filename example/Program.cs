@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Starts the game, then takes one user's action a line: "OBJECT METHOD [ARG]" taps a button
@@ -12,6 +13,9 @@ public static class Program
 	public static void Main(string[] args)
 	{
 		Scenes.Start();
+		// Until the main menu leads into it, the game screen opens first, as a single-player game.
+		UnityEngine.Object.FindObjectOfType<GameManager>().ModePlay = GameManager.PlayingMode.Single;
+		Host.LoadScene("Loading");
 		PrintScreen();
 		string line;
 		while (!Host.quit && (line = Console.ReadLine()) != null)
@@ -26,6 +30,7 @@ public static class Program
 			PrintScreen();
 		}
 		Application.Quit();
+		Host.Reset();
 	}
 
 	static void PrintScreen()
@@ -38,7 +43,7 @@ public static class Program
 	static void Print(Transform t, string indent)
 	{
 		if (!t.gameObject.activeSelf) return;
-		Console.WriteLine(indent + t.gameObject.name);
+		Console.WriteLine(indent + t.gameObject.name + string.Concat(t.gameObject.GetComponents<Text>().Select(x => " \"" + x.text + "\"")));
 		for (var i = 0; i < t.childCount; i++) Print(t.GetChild(i), indent + "  ");
 	}
 }

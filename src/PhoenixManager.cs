@@ -8,7 +8,7 @@ using Zenject;
 using System.Globalization;
 using Disconnectmaster;
 
-public class PhoenixManager : MonoBehaviour
+public partial class PhoenixManager : MonoBehaviour
 {
 	public enum ConsoleState
 	{

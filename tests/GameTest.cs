@@ -31,5 +31,9 @@ public abstract class GameTest : IDisposable
 		Xunit.Assert.True(condition());
 	}
 
-	public void Dispose() => Console.SetOut(console);
+	public void Dispose()
+	{
+		Host.Reset();
+		Console.SetOut(console);
+	}
 }

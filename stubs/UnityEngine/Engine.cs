@@ -22,6 +22,7 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static int targetFrameRate;
+		public static string persistentDataPath => Path.Combine(Path.GetTempPath(), "phoenix");
 		public static NetworkReachability internetReachability => Host.reachability;
 		public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
 		public static void Quit()

@@ -11,4 +11,14 @@ namespace UnityEngine.UI
 		public Sprite sprite;
 		public void SetNativeSize() => rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height);
 	}
+
+	public class RawImage : Graphic
+	{
+		public Texture texture;
+	}
+
+	public class Text : Graphic
+	{
+		public string text = "";
+	}
 }

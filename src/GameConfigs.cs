@@ -1,0 +1,8 @@
+public static class GameConfigs
+{
+	public static readonly string[] romLanguages = { "en", "jp" };
+	public static string selectedRomName = "ROMs/R_" + romLanguages[0];
+	/// <summary>Work RAM address of the high score, in decimal, read as one BCD byte.</summary>
+	public static string[] hiScoreAddress = { "16752640" };
+	public static bool isDecimal = true;
+}

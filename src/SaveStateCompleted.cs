@@ -1,0 +1,1 @@
+public delegate void SaveStateCompleted(bool success);

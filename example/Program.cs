@@ -12,10 +12,13 @@ public static class Program
 {
 	public static void Main(string[] args)
 	{
+		var newsletter = new NewsletterServer();
 		Scenes.Start();
-		// Until the main menu leads into it, the game screen opens first, as a single-player game.
-		UnityEngine.Object.FindObjectOfType<GameManager>().ModePlay = GameManager.PlayingMode.Single;
-		Host.LoadScene("Loading");
+		if (args.Contains("offline"))
+			Host.reachability = NetworkReachability.NotReachable;
+		Host.addresses["us10.api.mailchimp.com"] = "127.0.0.1:" + newsletter.Port;
+		Host.LoadScene("MainMenu");
+		Host.Frame();
 		PrintScreen();
 		string line;
 		while (!Host.quit && (line = Console.ReadLine()) != null)
@@ -43,7 +46,8 @@ public static class Program
 	static void Print(Transform t, string indent)
 	{
 		if (!t.gameObject.activeSelf) return;
-		Console.WriteLine(indent + t.gameObject.name + string.Concat(t.gameObject.GetComponents<Text>().Select(x => " \"" + x.text + "\"")));
+		var disabled = t.gameObject.GetComponents<Selectable>().Any(s => !s.interactable) ? " (disabled)" : "";
+		Console.WriteLine(indent + t.gameObject.name + disabled + string.Concat(t.gameObject.GetComponents<Text>().Select(x => " \"" + x.text + "\"")));
 		for (var i = 0; i < t.childCount; i++) Print(t.GetChild(i), indent + "  ");
 	}
 }

@@ -13,6 +13,7 @@ public static class EventManager
 
 	public static void TriggerEvent(string eventName)
 	{
+		PhoenixDebug.Log("EVENT", eventName);
 		if (listeners.TryGetValue(eventName, out var listener) && listener != null)
 			listener();
 	}

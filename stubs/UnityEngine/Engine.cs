@@ -121,6 +121,15 @@ namespace UnityEngine
 
 	public class Renderer : Component { }
 
+	public class AudioClip : Object { }
+
+	public enum SleepTimeout { NeverSleep = -1, SystemSetting = -2 }
+
+	public static class Screen
+	{
+		public static SleepTimeout sleepTimeout;
+	}
+
 	public class SpriteRenderer : Renderer
 	{
 		public Sprite sprite;
@@ -265,5 +274,14 @@ namespace UnityEngine
 				isDone = true;
 			});
 		}
+	}
+}
+
+namespace UnityEngine.SceneManagement
+{
+	public static class SceneManager
+	{
+		/// <summary>As in Unity, the scene changes at the end of the frame.</summary>
+		public static void LoadScene(string name) => Host.LoadSceneLater(name);
 	}
 }

@@ -47,6 +47,7 @@ namespace UnityEngine
 		internal bool keep;
 		public bool activeSelf { get; private set; } = true;
 		public Transform transform { get; }
+		public GameObject gameObject => this;
 		public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
 		public GameObject(string name = "GameObject")
@@ -92,7 +93,7 @@ namespace UnityEngine
 			foreach (var c in components.ToList()) Host.Call(c, method, arg);
 		}
 
-		public static GameObject Find(string name) => Host.objects.FirstOrDefault(o => o.name == name && o.activeInHierarchy);
+		public static GameObject Find(string name) => Host.objects.LastOrDefault(o => o.name == name && o.activeInHierarchy);
 	}
 
 	public class Component : Object

@@ -21,4 +21,11 @@ namespace UnityEngine.UI
 	{
 		public string text = "";
 	}
+
+	public class Selectable : Behaviour
+	{
+		public bool interactable = true;
+	}
+
+	public class Button : Selectable { }
 }

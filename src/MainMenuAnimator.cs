@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class MainMenuAnimator : MonoBehaviour
+{
+    public AudioClip backgroundMusic;
+}

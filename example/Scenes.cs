@@ -26,7 +26,6 @@ public static class Scenes
 			gameManager.prefabConfirmation = Dialog<DialogConfirmation>("DialogConfirmation");
 			gameManager.prefabLoading = Dialog<DialogLoading>("DialogLoading");
 			gameManager.prefabRateUs = Dialog<DialogRateUs>("DialogRateUs");
-			gameManager.prefabSubscribe = Dialog<DialogSubscribeNews>("DialogSubscribeNews");
 			core.AddComponent<GameInputController>();
 			core.AddComponent<SaveManager>();
 			core.AddComponent<CheatManager>();

@@ -33,7 +33,6 @@ public class GameManager : MonoBehaviour
 	public DialogConfirmation prefabConfirmation;
 	public DialogLoading prefabLoading;
 	public DialogRateUs prefabRateUs;
-	public DialogSubscribeNews prefabSubscribe;
 
 	void Awake()
 	{
@@ -117,7 +116,7 @@ public class GameManager : MonoBehaviour
 
 	public DialogSubscribeNews CreateSubscribeDialog(string icon, Action<string> subscribeAction)
 	{
-		var dialog = (DialogSubscribeNews)DIALOG_OPENER.OpenDialog(prefabSubscribe);
+		var dialog = (DialogSubscribeNews)DIALOG_OPENER.OpenDialog(MainMenuScene.prefabSubscribeNews);
 		dialog.confirmAction = subscribeAction;
 		return dialog;
 	}

@@ -14,7 +14,6 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float time, realtimeSinceStartup;
-		public static float deltaTime => Host.FrameStep;
 	}
 
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
@@ -35,7 +34,6 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) => Console.WriteLine(message);
-		public static void LogWarning(object message) => Console.WriteLine(message);
 		public static void LogError(object message) => Console.WriteLine(message);
 	}
 
@@ -123,7 +121,7 @@ namespace UnityEngine
 
 	public class AudioClip : Object { }
 
-	public enum SleepTimeout { NeverSleep = -1, SystemSetting = -2 }
+	public enum SleepTimeout { NeverSleep = -1 }
 
 	public static class Screen
 	{
@@ -172,7 +170,6 @@ namespace UnityEngine
 		public AndroidJavaObject(string className, params object[] args) { this.className = className; }
 
 		public T Call<T>(string method, params object[] args) => (T)Invoke(method, args);
-		public void Call(string method, params object[] args) => Invoke(method, args);
 		public T CallStatic<T>(string method, params object[] args) => (T)Invoke(method, args);
 		public void CallStatic(string method, params object[] args) => Invoke(method, args);
 		public T GetStatic<T>(string field) => (T)Invoke(field, new object[0]);
@@ -206,7 +203,6 @@ namespace UnityEngine
 	public static class JsonUtility
 	{
 		public static T FromJson<T>(string json) => Newtonsoft.Json.JsonConvert.DeserializeObject<T>(json);
-		public static string ToJson(object obj) => Newtonsoft.Json.JsonConvert.SerializeObject(obj);
 	}
 
 	public static class PlayerPrefs
@@ -216,13 +212,10 @@ namespace UnityEngine
 		public static void SetInt(string key, int value) => values[key] = value;
 		public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out var v) ? (string)v : defaultValue;
 		public static void SetString(string key, string value) => values[key] = value;
-		public static bool HasKey(string key) => values.ContainsKey(key);
-		public static void DeleteKey(string key) => values.Remove(key);
 		public static void DeleteAll() => values.Clear();
-		public static void Save() { }
 	}
 
-	public enum KeyCode { None, Escape, Tab, Return, Space, UpArrow, DownArrow, LeftArrow, RightArrow, A, S, D, Q, W, E }
+	public enum KeyCode { None, Escape, Tab, Return, UpArrow, DownArrow, LeftArrow, RightArrow, A, S, D }
 
 	public static class Input
 	{

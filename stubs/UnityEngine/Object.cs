@@ -20,7 +20,6 @@ namespace UnityEngine
 			return (a is null || a.destroyed) && (b is null || b.destroyed);
 		}
 		public static bool operator !=(Object a, Object b) => !(a == b);
-		public static implicit operator bool(Object o) => o != null;
 
 		public static void Destroy(Object o) => Host.Destroy(o);
 		public static void DestroyImmediate(Object o) => Host.Destroy(o);
@@ -100,20 +99,18 @@ namespace UnityEngine
 	{
 		public GameObject gameObject { get; internal set; }
 		public Transform transform => gameObject.transform;
-		public string tag;
 		public T GetComponent<T>() => gameObject.GetComponent<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
 		public void SendMessage(string method, object arg = null) => gameObject.SendMessage(method, arg);
 	}
 
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal List<Transform> children = new List<Transform>();
 		public Transform parent { get; private set; }
 		public Transform root => parent == null ? this : parent.root;
 		public int childCount => children.Count;
 		public Transform GetChild(int i) => children[i];
-		public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
 		public void SetParent(Transform p)
 		{
@@ -170,8 +167,6 @@ namespace UnityEngine
 			Host.Step(this, c);
 			return c;
 		}
-		public void StopCoroutine(Coroutine c) => coroutines.Remove(c);
-		public void StopAllCoroutines() => coroutines.Clear();
 		public void Invoke(string method, float delay) => invokes.Add((method, Time.time + delay));
 	}
 
@@ -186,7 +181,4 @@ namespace UnityEngine
 		internal float until;
 		public WaitForSecondsRealtime(float seconds) { until = Time.realtimeSinceStartup + seconds; }
 	}
-
-	public class YieldInstruction { }
-	public class WaitForEndOfFrame : YieldInstruction { }
 }

@@ -27,8 +27,9 @@ public class DialogOpener
         dialog.data = data;
         dialog.opener = this;
         dialogs.Add(dialog);
-        if (dialogs.Count == 1 && Scene != null)
-            Scene.OnBecomeBackground();
+        var scene = Scene;
+        if (dialogs.Count == 1 && scene != null)
+            scene.OnBecomeBackground();
         return dialog;
     }
 
@@ -39,7 +40,8 @@ public class DialogOpener
             if (dialogs.Remove(open))
                 Object.Destroy(open.gameObject);
         }
-        if (dialogs.Count == 0 && Scene != null && !Scene.IsForeground)
-            Scene.OnBecomeForeground();
+        var scene = Scene;
+        if (dialogs.Count == 0 && scene != null && !scene.IsForeground)
+            scene.OnBecomeForeground();
     }
 }

@@ -16,6 +16,13 @@ public static class Program
 		Scenes.Start();
 		if (args.Contains("offline"))
 			Host.reachability = NetworkReachability.NotReachable;
+		var online = Array.IndexOf(args, "online");
+		if (online >= 0)
+		{
+			var port = online + 1 < args.Length ? args[online + 1] : new RelayServer().Port.ToString();
+			Console.WriteLine("Relay port: " + port);
+			Application.absoluteURL = "phoenix://join?domain=127.0.0.1&port=" + port;
+		}
 		Host.addresses["us10.api.mailchimp.com"] = "127.0.0.1:" + newsletter.Port;
 		Host.LoadScene("MainMenu");
 		Host.Frame();

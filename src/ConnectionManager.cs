@@ -201,7 +201,11 @@ public class ConnectionManager
 				{
 					if (msgLen < 0)
 					{
-						ProtoBuf.Serializer.TryReadLengthPrefix(ms, ProtoBuf.PrefixStyle.Base128, out msgLen);
+						try {
+							ProtoBuf.Serializer.TryReadLengthPrefix(ms, ProtoBuf.PrefixStyle.Base128, out msgLen);
+						} catch (EndOfStreamException) {
+							msgLen = -1;
+						}
 						// A negative length means the prefix is not yet fully buffered, so wait
 						// for more bytes.
 						if (msgLen < 0) {

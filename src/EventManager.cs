@@ -11,6 +11,12 @@ public static class EventManager
 		listeners[eventName] = current + listener;
 	}
 
+	public static void StopListening(string eventName, Action listener)
+	{
+		if (listeners.TryGetValue(eventName, out var current))
+			listeners[eventName] = current - listener;
+	}
+
 	public static void TriggerEvent(string eventName)
 	{
 		PhoenixDebug.Log("EVENT", eventName);

@@ -20,7 +20,7 @@ public class GameManager : MonoBehaviour
 	const string KEY_RATE_US_COUNT = "key_rate_us_count_";
 	/// <summary>The rate-us dialog shows on every third start from a placement until the user rates.</summary>
 	const int RATE_US_EVERY = 3;
-	const string STORE_URL = "market://details?id=com.phoenix.genesis";
+	public const string STORE_URL = "market://details?id=com.phoenix.genesis";
 
 	public static DialogLoading mLoadingDialog;
 	public static FirebaseManager FirebaseManager { get; private set; }

@@ -559,7 +559,7 @@ public class MainMenuScene : BaseGameScene
 
     private void GoToActionPhase(string data = null)
     {
-        gameManager.DIALOG_OPENER.OpenDialog(prefabStartGame);
+        gameManager.DIALOG_OPENER.OpenDialog(prefabStartGame, data);
     }
 
     private void StartNewGame(string data = "")

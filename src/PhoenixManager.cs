@@ -199,6 +199,7 @@ public partial class PhoenixManager : MonoBehaviour
 		}
 
 		emulator.Destroyed ();
+		inputController.SetCBInputHasChange (null);
 
 		gameManager.ModePlay = GameManager.PlayingMode.None;
 

@@ -66,4 +66,27 @@ public class ConnectionTests : GameTest
 		closed.Connect("127.0.0.1", port);
 		Until(() => closed.netEvent == NetworkEvent.CONNECTION_FAILED);
 	}
+
+	[Fact]
+	public void ALengthPrefixSplitAcrossTwoReadsWaitsForItsSecondByte()
+	{
+		var listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		var connection = new ConnectionManager();
+		connection.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+		var stream = listener.AcceptTcpClient().GetStream();
+		Until(() => connection.state == NetworkStatus.CONNECTED);
+		stream.Write(new byte[] { 0x82 });
+		Thread.Sleep(50);
+		stream.Write(new byte[] { 0x01, 0, 7 }.Concat(new byte[128]).ToArray());
+		var received = new System.Collections.Generic.List<SocketMessage>();
+		Until(() =>
+		{
+			received.AddRange(connection.getRcvPheonixMsgs());
+			return received.Count > 0 || connection.state != NetworkStatus.CONNECTED;
+		});
+		Assert.Equal(7, received.Single().commandId);
+		Assert.Equal(128, received[0].data.Length);
+		listener.Stop();
+	}
 }

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using GooglePlayGames;
 using UnityEngine;
 using Xunit;
@@ -35,6 +37,10 @@ public class MainMenuTests : GameTest
 		var deeplinks = 0;
 		EventManager.StartListening("StartJoinOnlineMultiplayer", () => deeplinks++);
 		Boot(firstLaunch: true, flags: "key_is_new_news");
+		var closed = new TcpListener(IPAddress.Loopback, 0);
+		closed.Start();
+		closed.Stop();
+		Application.absoluteURL = "phoenix://join?domain=127.0.0.1&port=" + ((IPEndPoint)closed.LocalEndpoint).Port;
 		Assert.True(Find<AdsManager>().IsAdsManagerInited);
 		Assert.True(menu.alertNoAds.activeSelf && menu.alertNews.activeSelf && menu.signUpButton.activeSelf);
 		Host.Frames(1.1f);
@@ -42,6 +48,8 @@ public class MainMenuTests : GameTest
 		Assert.True(AgeGatePolicy.IsSocialNetworksAvailable && AgeGatePolicy.IsAdsAvailable && !GameConfigs.FirstLaunch);
 		Host.Frames(1);
 		Assert.Equal(1, deeplinks);
+		Until(() => Log.Contains("Join online multiplayer FAILED"));
+		Assert.Same(menu, Find<MainMenuScene>());
 		Top.OnCloseClicked();
 		Assert.True(Find<AdsManager>().isBannerShown);
 	}
@@ -71,7 +79,7 @@ public class MainMenuTests : GameTest
 	}
 
 	[Fact]
-	public void RateUsOpensTheStoreOrTheFeedbackPageThenTheStartDialog()
+	public void RateUsOpensTheStoreOrTheFeedbackPageThenTheStartDialogAndRatingSkipsTheInterstitial()
 	{
 		Boot();
 		PlayerPrefs.SetInt("key_rate_us_count_MainMenu", 2);
@@ -88,6 +96,8 @@ public class MainMenuTests : GameTest
 		Assert.Contains("OpenURL: market://", Log);
 		Assert.Equal("StartGame", Top.txtTitle.text);
 		Assert.False(Find<GameManager>().ShouldShowRateUsDialog(GameManager.RateUsPlacement.MainMenu));
+		Top.OnSceneButtonClicked();
+		Assert.DoesNotContain("launch_game", Log);
 	}
 
 	[Fact]
@@ -259,5 +269,16 @@ public class MainMenuTests : GameTest
 		Top.OnCloseClicked();
 		Host.Frames(1);
 		Assert.Null(Top);
+	}
+
+	[Fact]
+	public void UpdatingOpensTheStoreWithoutCountingAsARating()
+	{
+		Boot(flags: "IS_NEW_VERSION_AVAILABLE");
+		Host.Frames(0.5f);
+		((DialogConfirmation)Top).OnConfirmClicked();
+		Assert.Contains("OpenURL: market://", Log);
+		PlayerPrefs.SetInt("key_rate_us_count_MainMenu", 2);
+		Assert.True(Find<GameManager>().ShouldShowRateUsDialog(GameManager.RateUsPlacement.MainMenu));
 	}
 }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
-using CaldeZa;
 using Disconnectmaster;
 using UnityEngine;
 using Xunit;
@@ -20,6 +19,11 @@ public class PhoenixTests : GameTest
 		GameManager.ModePlay = mode;
 		Host.LoadScene("Loading");
 		Host.Frame();
+		Find();
+	}
+
+	void Find()
+	{
 		phoenix = UnityEngine.Object.FindObjectOfType<PhoenixManager>();
 		emulator = (SegaGenesis)typeof(PhoenixManager).GetField("emulator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(phoenix);
 	}
@@ -167,17 +171,30 @@ public class PhoenixTests : GameTest
 	}
 
 	[Fact]
-	public void OnlinePlaySendsReadyAndInputAndTakesTheOtherPlayersKeys()
+	public void GameKeysDoNothingOnceTheGameScreenIsDestroyed()
+	{
+		Open();
+		UnityEngine.Object.Destroy(phoenix.gameObject);
+		Host.Frame(KeyCode.UpArrow);
+		Assert.DoesNotContain("NullReferenceException", Log);
+	}
+
+	[Fact]
+	public void ADeepLinkJoinsTheLobbyThenOnlinePlaySendsReadyAndInputAndTakesTheOtherPlayersKeys()
 	{
 		var relay = new RelayServer();
-		Scenes.Start();
-		MultiplayerManager.Instance.Connect(new LoobyDataResult { domain = "127.0.0.1", port = relay.Port });
 		var other = new ConnectionManager();
 		other.Connect("127.0.0.1", relay.Port);
-		Until(() => MultiplayerManager.Instance.connection.state == NetworkStatus.CONNECTED && other.state == NetworkStatus.CONNECTED);
+		Until(() => other.state == NetworkStatus.CONNECTED);
 		Thread.Sleep(100);
+		Scenes.Start();
+		Application.absoluteURL = "phoenix://join?domain=127.0.0.1&port=" + relay.Port;
+		Host.LoadScene("MainMenu");
+		Until(() => UnityEngine.Object.FindObjectOfType<PhoenixManager>() != null);
+		Host.Frame();
+		Assert.Equal(GameManager.PlayingMode.Multiplayer_Online, GameManager.ModePlay);
+		Find();
 
-		Open(GameManager.PlayingMode.Multiplayer_Online);
 		var received = new List<SocketMessage>();
 		Until(() => Received(other, received, MultiplayerManager.CMD_READY));
 		Assert.Null(emulator.rewind);

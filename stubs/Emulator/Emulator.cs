@@ -57,10 +57,14 @@ public abstract class Emulator
 
 	public void UpdateInput(GameInputController controller)
 	{
-		for (var i = 0; i < input.Length; i++) input[i] = controller.PlayerKeys[i];
+		for (var i = 0; i < input.Length; i++) UpdateInput(i, controller.PlayerKeys[i]);
 	}
 
-	public void UpdateInput(int player, int keys) => input[player] = keys;
+	public void UpdateInput(int player, int keys)
+	{
+		if (input[player] != keys) Debug.Log("Genesis: player " + (player + 1) + " keys " + keys);
+		input[player] = keys;
+	}
 
 	/// <summary>Runs one frame; nothing runs while paused.</summary>
 	public virtual void UpdateSinglePlayer()

@@ -21,6 +21,8 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static int targetFrameRate;
+		/// <summary>The deep link that opened the app; empty when none did. The host sets it.</summary>
+		public static string absoluteURL = "";
 		public static string persistentDataPath => Path.Combine(Path.GetTempPath(), "phoenix");
 		public static NetworkReachability internetReachability => Host.reachability;
 		public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);

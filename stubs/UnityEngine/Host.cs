@@ -33,6 +33,7 @@ namespace UnityEngine
 			PlayerPrefs.DeleteAll();
 			reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			addresses.Clear();
+			Application.absoluteURL = "";
 			quit = false;
 			pendingScene = null;
 		}

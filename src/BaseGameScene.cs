@@ -73,7 +73,7 @@ public class BaseGameScene : MonoBehaviour
         yield return null;
         dialogForceUpdateNewVersion = gameManager.CreateConfirmationDialog(string.Empty,
             MyLocalizationManager.LoadKey("_DIALOG_TITLE_NEW_VERSION"), MyLocalizationManager.LoadKey("_DIALOG_CONTENT_NEW_VERSION"),
-            data => Application.OpenURL(GameManager.STORE_URL));
+            data => gameManager.OpenAppStore());
         dialogForceUpdateNewVersion.CanBeClosedIndirectly = false;
     }
 }

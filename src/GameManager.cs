@@ -20,7 +20,7 @@ public class GameManager : MonoBehaviour
 	const string KEY_RATE_US_COUNT = "key_rate_us_count_";
 	/// <summary>The rate-us dialog shows on every third start from a placement until the user rates.</summary>
 	const int RATE_US_EVERY = 3;
-	public const string STORE_URL = "market://details?id=com.phoenix.genesis";
+	const string STORE_URL = "market://details?id=com.phoenix.genesis";
 
 	public static DialogLoading mLoadingDialog;
 	public static FirebaseManager FirebaseManager { get; private set; }
@@ -51,6 +51,12 @@ public class GameManager : MonoBehaviour
 	public void OpenAppStore_Review()
 	{
 		PlayerPrefs.SetInt(KEY_RATED, 1);
+		OpenAppStore();
+	}
+
+	/// <summary>The game's store page, as for an update; unlike a review, it does not count as rating.</summary>
+	public void OpenAppStore()
+	{
 		Application.OpenURL(STORE_URL);
 	}
 

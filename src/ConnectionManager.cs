@@ -90,13 +90,14 @@ public class ConnectionManager
 				_netEvent = NetworkEvent.CONNECTION_LOST;
 			}
 			PhoenixDebug.Log("Connect Multi server LOST");
-			if (client.Connected)
-			{
-				this.client.Close ();
-			}
+			this.client.Close ();
 			this.client = null;
-			rcvmsgs.Clear();
-			rcvPheonexMsgs.Clear();
+			lock (rcvMsgLocker) {
+				rcvmsgs.Clear();
+			}
+			lock (rcvPheonexMsgLocker) {
+				rcvPheonexMsgs.Clear();
+			}
 		}
 	}
 
@@ -155,11 +156,16 @@ public class ConnectionManager
 		try
 		{
 			TcpClient tempClient = (TcpClient)result.AsyncState;
-			tempClient.EndConnect(result);
+			try {
+				tempClient.EndConnect(result);
+			} catch (SocketException) {
+				// A refused or unreachable attempt leaves tempClient unconnected, for the IPv6 retry below.
+			}
 			if (tempClient.Connected)
 			{
 				stream = tempClient.GetStream();
-				stream.BeginRead(buffer, receivedByte, BUFFER_SIZE - receivedByte, new AsyncCallback(ReceiveReadCallback), null);
+				// The read carries its client, so a read of an earlier link cannot drop a newer one.
+				stream.BeginRead(buffer, receivedByte, BUFFER_SIZE - receivedByte, new AsyncCallback(ReceiveReadCallback), tempClient);
 				state = NetworkStatus.CONNECTED;
 				_netEvent = NetworkEvent.CONNECTED;
 				PhoenixDebug.Log("Connect Multi server SUCCESS");
@@ -244,7 +250,7 @@ public class ConnectionManager
 					receivedByte -= (int)processBuff;
 					Buffer.BlockCopy(buffer, (int)processBuff, buffer, 0, receivedByte);
 				}
-				stream.BeginRead(buffer, receivedByte, BUFFER_SIZE - receivedByte, new AsyncCallback(ReceiveReadCallback), null);
+				stream.BeginRead(buffer, receivedByte, BUFFER_SIZE - receivedByte, new AsyncCallback(ReceiveReadCallback), AR.AsyncState);
 			}
 		}
 		catch (Exception ex)
@@ -257,7 +263,8 @@ public class ConnectionManager
 			{
 				PhoenixDebug.Log("Socket Exception: " + ex.Message);
 			}
-			Disconnect(true);
+			if (AR.AsyncState == client)
+				Disconnect(true);
 			return;
 		}
 	}

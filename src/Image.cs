@@ -57,6 +57,9 @@ public class MyImageLoader : MonoBehaviour
 		{
 			// Trim also drops a trailing '\r' left by Windows line endings.
 			var filename = fileNameList[i].Trim();
+			// The empty line after a final newline names no file.
+			if (filename.Length == 0)
+				continue;
 			var texture = GetTextureFromCache(dataPath + '/' + filename);
 			var s = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(.5f, .5f));
 			listSprite.Add(s);
@@ -219,7 +222,9 @@ public class MyImageLoader : MonoBehaviour
 	/// </summary>
 	public void OnDestroy()
 	{
-		RemoveTexture(m_Path);
+		// Only a loader that holds a reference releases one.
+		if (m_Loaded)
+			RemoveTexture(m_Path);
 		m_Loaded = false;
 	}
 }

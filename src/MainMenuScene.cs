@@ -460,9 +460,9 @@ public class MainMenuScene : BaseGameScene
     public void OnBtnSettingsClicked()
     {
         DialogSettings dialog = (DialogSettings)gameManager.DIALOG_OPENER.OpenDialog(prefabSetting);
-        dialog.CanBeClosedIndirectly = false;
         if (dialog != null)
         {
+            dialog.CanBeClosedIndirectly = false;
             string dialogTitle = MyLocalizationManager.LoadKey("_SETTINGS_TITLE");
             if (enabledSettingsTypeList == null)
             {
@@ -649,6 +649,7 @@ public class MainMenuScene : BaseGameScene
     {
         if (lockAllButtons)
             return;
+        lockAllButtons = true;
         if (!NetworkManager.Instance.IsConnect)
         {
             GameManager.CreateNoInternetDialog(string.Empty, OnBtnSignUpPressed);
@@ -1204,7 +1205,7 @@ public class MainMenuScene : BaseGameScene
         Dictionary<string, string> headers = form.headers;
 
         headers["Authorization"] = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(basicAuthentication));
-        WWW www = new WWW(url, Encoding.ASCII.GetBytes(data), headers);
+        using WWW www = new WWW(url, Encoding.ASCII.GetBytes(data), headers);
         while (!www.isDone)
         {
             yield return new WaitForSeconds(0.5f);
@@ -1221,7 +1222,10 @@ public class MainMenuScene : BaseGameScene
         }
         else
         {
-            gameManager.CreateConfirmationDialog(string.Empty, JsonUtility.FromJson<MailChimpResult>(www.text).title, false);
+            // A network error may bring an empty or non-JSON body, which has no title to show.
+            MailChimpResult result = null;
+            try { result = JsonUtility.FromJson<MailChimpResult>(www.text); } catch (Exception) { }
+            gameManager.CreateConfirmationDialog(string.Empty, result != null ? result.title : www.error, false);
             PhoenixDebug.Log(www.error);
             PhoenixDebug.Log(www.text);
         }

@@ -58,7 +58,7 @@ public class NetworkManager : MonoBehaviour
     public void OnConnectionRetry(string data)
     {
         if(onRetryCallback != null)
-            this.CheckConnection(this.onRetryCallback,0);
+            this.CheckConnection(this.onRetryCallback);
     }
 
     #endregion
@@ -102,8 +102,8 @@ public class NetworkManager : MonoBehaviour
         //Additional flag to prevent calling actions twice in some scenarios.
         var isConnect = false;
 
-        //True if mobile network is not active(on)
-        if (Application.internetReachability == NetworkReachability.NotReachable)
+        //True if mobile network is active(on)
+        if (Application.internetReachability != NetworkReachability.NotReachable)
         {
             // Every target is pinged at once, and the first reply from any of them counts.
             var pings = new Ping[LOCAL_DNS.Length + GLOBAL_DNS.Length];
@@ -118,9 +118,9 @@ public class NetworkManager : MonoBehaviour
                 pings[LOCAL_DNS.Length + i] = new Ping(GLOBAL_DNS[i]);
             }
 
-            var deadline = Time.time + timeout;
-            // Time.time is scaled game time, so the timeout stretches when timeScale is below 1.
-            while (!isConnect && Time.time < deadline)
+            var deadline = Time.realtimeSinceStartup + timeout;
+            // Real time, so a zero timeScale does not stop the timeout.
+            while (!isConnect && Time.realtimeSinceStartup < deadline)
             {
                 for (var i = 0; i < pings.Length; i++)
                 {
@@ -135,6 +135,9 @@ public class NetworkManager : MonoBehaviour
                 if (!isConnect)
                     yield return null;
             }
+
+            foreach (var ping in pings)
+                ping.DestroyPing();
         }
 
         if(!isConnect)

@@ -6,7 +6,8 @@ public class WiFiAPManager : MonoBehaviour {
 	/// Android only. Any failure of the Java call is logged and reported as false.
 	/// </summary>
 	public static bool IsWiFiAPEnabled() {
-		using (AndroidJavaObject activity = ((AndroidJavaObject)new AndroidJavaClass("com.unity3d.player.UnityPlayer")).GetStatic<AndroidJavaObject>("currentActivity")) {
+		using AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+		using (AndroidJavaObject activity = ((AndroidJavaObject)unityPlayer).GetStatic<AndroidJavaObject>("currentActivity")) {
 			try {
 				using (var manager = activity.Call<AndroidJavaObject>("getSystemService", "wifi")) {
 					return manager.Call<bool> ("isWifiApEnabled");

@@ -58,8 +58,19 @@ public class ConnectionTests : GameTest
 		Until(() => connection.netEvent == NetworkEvent.CONNECTION_LOST);
 
 		connection.Reconnect();
-		listener.AcceptTcpClient();
+		var old = listener.AcceptTcpClient();
 		Until(() => connection.netEvent == NetworkEvent.CONNECTED);
+
+		// Joining again over a live link: the old link's read ends later and leaves the new one up.
+		connection.Connect("127.0.0.1", port);
+		stream = listener.AcceptTcpClient().GetStream();
+		Until(() => connection.state == NetworkStatus.CONNECTED);
+		old.Close();
+		Thread.Sleep(50);
+		stream.Write(new byte[] { 2, 0, 1 });
+		var count = 0;
+		Until(() => (count += connection.getRcvPheonixMsgs().Count) == 1 || connection.state != NetworkStatus.CONNECTED);
+		Assert.Equal(NetworkStatus.CONNECTED, connection.state);
 		listener.Stop();
 
 		var closed = new ConnectionManager();

@@ -17,7 +17,6 @@ public class DeviceTests : GameTest
 		Assert.Equal(2, Count(Log, "internet_connect_changed True"));
 		Assert.Equal(1, Count(Log, "internet_connect_changed False"));
 
-		Host.reachability = NetworkReachability.NotReachable;
 		bool? online = null;
 		NetworkManager.Instance.CheckConnection(r => online = r, 1f);
 		Host.Frames(0.9f);
@@ -25,20 +24,26 @@ public class DeviceTests : GameTest
 		Host.Frames(0.2f);
 		Assert.False(online);
 
+		Host.reachability = NetworkReachability.NotReachable;
+		online = null;
+		NetworkManager.Instance.CheckConnection(r => online = r);
+		Host.Frame();
+		Assert.False(online);
+
+		Host.reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		var listener = new TcpListener(IPAddress.Loopback, 0);
 		listener.Start();
 		Host.addresses["4.2.2.1"] = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
 		online = null;
 		NetworkManager.Instance.CheckConnection(r => online = r);
 		Until(() => online == true);
-		listener.Stop();
 
 		bool? retried = null;
 		NetworkManager.Instance.OnConnectionRetry("");
 		NetworkManager.Instance.onRetryCallback = r => retried = r;
 		NetworkManager.Instance.OnConnectionRetry("");
-		Host.Frame();
-		Assert.False(retried);
+		Until(() => retried == true);
+		listener.Stop();
 	}
 
 	[Fact]

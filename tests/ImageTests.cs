@@ -24,12 +24,14 @@ public class ImageTests : GameTest
 		Assert.Equal(2, MyImageController.Instance.m_ListSpriteModern.Count);
 		Assert.Equal(2, MyImageController.Instance.m_ListSpriteJoy.Count);
 
-		MyImageLoader image = null, renderer = null, missing = null;
+		MyImageLoader image = null, renderer = null, missing = null, idle = null;
 		Host.Build(() =>
 		{
 			image = Loader(LoaderType.IMAGE, "Textures/probe");
 			renderer = Loader(LoaderType.RENDERER, "Textures/probe");
 			missing = Loader(LoaderType.IMAGE, "Textures/none");
+			idle = Loader(LoaderType.IMAGE, "Textures/probe");
+			idle.m_NeedCall = true;
 		});
 		Host.Frame();
 		var sprite = image.GetComponent<Image>().sprite;
@@ -43,6 +45,7 @@ public class ImageTests : GameTest
 		image.Refresh();
 		Assert.Same(sprite.texture, image.GetComponent<Image>().sprite.texture);
 
+		Object.Destroy(idle.gameObject);
 		Object.Destroy(image.gameObject);
 		Assert.True(sprite.texture != null);
 		Object.Destroy(renderer.gameObject);

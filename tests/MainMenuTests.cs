@@ -208,6 +208,10 @@ public class MainMenuTests : GameTest
 		Assert.True(Find<AccountManager>().HasRequestedToHideSubscribeDialog);
 		Assert.Equal("Member Exists", Top.txtContent.text);
 		server.Stop();
+		Top.OnCloseClicked();
+		((DialogSubscribeNews)Top).OnSubscribeClicked("kim@example.com");
+		Until(() => GameManager.mLoadingDialog == null);
+		Assert.Contains("refused", Top.txtContent.text);
 	}
 
 	[Fact]

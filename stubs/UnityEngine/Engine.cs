@@ -143,13 +143,14 @@ namespace UnityEngine
 	{
 		public bool isDone { get; private set; }
 		public int time { get; private set; } = -1;
+		TcpClient client;
 
 		public Ping(string address)
 		{
 			if (!Host.addresses.TryGetValue(address, out var target)) return;
 			var parts = target.Split(':');
 			var watch = System.Diagnostics.Stopwatch.StartNew();
-			var client = new TcpClient();
+			client = new TcpClient();
 			client.ConnectAsync(parts[0], int.Parse(parts[1])).ContinueWith(t =>
 			{
 				time = t.IsCompletedSuccessfully ? (int)watch.ElapsedMilliseconds : -1;
@@ -157,6 +158,8 @@ namespace UnityEngine
 				isDone = true;
 			});
 		}
+
+		public void DestroyPing() => client?.Dispose();
 	}
 
 	public class AndroidJavaException : Exception
@@ -236,7 +239,7 @@ namespace UnityEngine
 	/// A web request. Its host goes where Host.addresses maps it, over plain HTTP on loopback; a
 	/// host that is not mapped fails as on a phone with no network.
 	/// </summary>
-	public class WWW
+	public class WWW : IDisposable
 	{
 		public bool isDone { get; private set; }
 		public string text { get; private set; } = "";
@@ -269,6 +272,8 @@ namespace UnityEngine
 				isDone = true;
 			});
 		}
+
+		public void Dispose() { }
 	}
 }
 

@@ -476,8 +476,8 @@ public partial class PhoenixManager : MonoBehaviour
 				// Each cheat value needs at least four hex digits: the first two go to address + 1
 				// and the next two to address, so "1A2B" writes 0x2B at address and 0x1A at
 				// address + 1. A shorter value throws here.
-				int first = int.Parse(item.Value.ToString().Substring(0, 2), NumberStyles.HexNumber);
-				int second = int.Parse(item.Value.ToString().Substring(2, 2), NumberStyles.HexNumber);
+				int first = int.Parse(item.Value.Substring(0, 2), NumberStyles.HexNumber);
+				int second = int.Parse(item.Value.Substring(2, 2), NumberStyles.HexNumber);
 
 				// A timed cheat records the original bytes of both addresses before writing, and
 				// one that is already pending is not applied again, so a later timer can never
@@ -515,8 +515,8 @@ public partial class PhoenixManager : MonoBehaviour
 	public void ApplyQuickCheat(string addressString, string valueString, string description = "")
 	{
 		uint address = uint.Parse(addressString, NumberStyles.HexNumber);
-		int first = int.Parse(valueString.ToString().Substring(0, 2), NumberStyles.HexNumber);
-		int second = int.Parse(valueString.ToString().Substring(2, 2), NumberStyles.HexNumber);
+		int first = int.Parse(valueString.Substring(0, 2), NumberStyles.HexNumber);
+		int second = int.Parse(valueString.Substring(2, 2), NumberStyles.HexNumber);
 		emulator.WriteRomAt(address, Convert.ToByte(second));
 		emulator.WriteRomAt(address + 1, Convert.ToByte(first));
 		Debug.Log("CHEAT APPLIED: " + description + " | " + addressString + " | " + valueString);

@@ -7,7 +7,7 @@ public class WiFiAPManager : MonoBehaviour {
 	/// </summary>
 	public static bool IsWiFiAPEnabled() {
 		using AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-		using (AndroidJavaObject activity = ((AndroidJavaObject)unityPlayer).GetStatic<AndroidJavaObject>("currentActivity")) {
+		using (AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity")) {
 			try {
 				using (var manager = activity.Call<AndroidJavaObject>("getSystemService", "wifi")) {
 					return manager.Call<bool> ("isWifiApEnabled");

@@ -50,9 +50,7 @@ public class MyImageLoader : MonoBehaviour
 	private List<Sprite> LoadListTextureFromTextFile(string textfilePath, string dataPath)
 	{
 		List<Sprite> listSprite = new List<Sprite>();
-        TextAsset TextFilePathText = Resources.Load<TextAsset>(textfilePath);
-        string textfileName = TextFilePathText.text;
-		var fileNameList = textfileName.Split('\n');
+		var fileNameList = Resources.Load<TextAsset>(textfilePath).text.Split('\n');
 		for (var i = 0; i < fileNameList.Length; i++)
 		{
 			// Trim also drops a trailing '\r' left by Windows line endings.

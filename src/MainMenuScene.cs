@@ -307,15 +307,13 @@ public class MainMenuScene : BaseGameScene
         if (Input.GetKeyDown(KeyCode.Tab))
         {
             int romNum = GameConfigs.romLanguages.Length;
-            string romCode = string.Empty;
-            romCode = PlayerPrefs.GetString("key_rom_language", romCode);
+            string romCode = PlayerPrefs.GetString("key_rom_language", string.Empty);
             int i = 0;
             for (int idx = 0; idx < romNum; idx++)
             {
                 if (GameConfigs.romLanguages[idx].Equals(romCode))
                 {
-                    i = idx;
-                    i++;
+                    i = idx + 1;
                     if (i > romNum - 1)
                     {
                         i = 0;

@@ -303,9 +303,7 @@ public partial class PhoenixManager : MonoBehaviour
 
 	public void LoadGame (string filePath)
 	{
-		int dataSize = 0;
-
-		dataSize = 1421567762;
+		int dataSize = 1421567762;
 
 		emulator.LoadGame (filePath, dataSize);
 
@@ -345,8 +343,7 @@ public partial class PhoenixManager : MonoBehaviour
 				// Only a single configured address is read. Any other count, or a bad or failed
 				// conversion, returns 0.
 				if (GameConfigs.hiScoreAddress.Length == 1) {
-					int score = emulator.GetValueAt (Convert.ToUInt32 (GameConfigs.hiScoreAddress [0]), false, GameConfigs.isDecimal);
-					return score;
+					return emulator.GetValueAt (Convert.ToUInt32 (GameConfigs.hiScoreAddress [0]), false, GameConfigs.isDecimal);
 				}
 			} catch (Exception ex) {
 				PhoenixDebug.Log ("PHX", "Phoenix GetHighScore error: " + ex.ToString ());

@@ -223,7 +223,7 @@ public class ConnectionManager
 					}
 					// A zero-length frame becomes an empty message.
 					if (msgLen == 0) {
-						addReeceiveMessage (new SocketMessage ());
+						addReceiveMessage (new SocketMessage ());
 						msgLen = -1;
 					} else if (ms.Length - ms.Position >= msgLen) {
 						int group = ms.ReadByte ();
@@ -232,9 +232,9 @@ public class ConnectionManager
 						if (msgLen > 0) {
 							byte[] data = new byte[msgLen];
 							ms.Read (data, 0, msgLen);
-							this.addReeceiveMessage (SocketMessage.decode (group, data));
+							this.addReceiveMessage (SocketMessage.decode (group, data));
 						} else {
-							this.addReeceiveMessage (SocketMessage.decode (group));
+							this.addReceiveMessage (SocketMessage.decode (group));
 						}
 						processBuff = ms.Position;
 						msgLen = -1;
@@ -269,7 +269,7 @@ public class ConnectionManager
 		}
 	}
 
-	private void addReeceiveMessage(SocketMessage msg)
+	private void addReceiveMessage(SocketMessage msg)
 	{
 		// Group 0 has its own queue, drained by getRcvPheonixMsgs.
 		if(msg.groupId == 0) {
